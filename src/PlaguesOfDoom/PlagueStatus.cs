@@ -20,7 +20,7 @@ namespace PlaguesOfDoom
         /// severity 128 (0.32) gives stage index 2. Must stay the same length as StageNames.
         /// </summary>
         public static readonly float[] StageThresholds = new float[] { 0f, 0.14f, 0.32f, 0.58f, 0.82f };
-        public static readonly string[] StageNames = new string[]
+        public static string[] StageNames = new string[]
         {
             "STAGE 1 - INCUBATING VIRUS",
             "STAGE 2 - GUT INFLAMMATION/COLONIZATION",

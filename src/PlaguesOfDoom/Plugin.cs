@@ -214,52 +214,7 @@ namespace PlaguesOfDoom {
                 }
                 
                 // HOST LOGIC (And only host logic is run from here)
-
-                PlayerControllerB player = null;
-                float lastdist = float.MaxValue;
-
-                foreach (var obj in RoundManager.Instance.playersManager.allPlayerScripts)
-                {
-                    // Dead and uncontrolled player slots are skipped. If none remain, player stays
-                    // null and the hook stops below.
-                    if (obj == null || !obj.isPlayerControlled || obj.isPlayerDead)
-                    {
-                        continue;
-                    }
-                    float distance = Vector3.Distance(obj.transform.position, self.transform.position);
-                    if (distance < lastdist)
-                    {
-                        lastdist = distance;
-                        player = obj;
-                    }
-                }
-
-                if (player == null)
-                {
-                    return;
-                }
-
-                // Check if this enemy is a player & is diarrhea diabolica
-                List<PoopPlague> plaguesFart = PoopPlague.plagues;
-                bool enemyDama = plaguesFart.Any((p) => p.IsRiding(self));
-                bool playerDama = plaguesFart.Any((p) => p.IsRiding(player));
-                // Spreads only if the player does not already carry this plague, so repeated
-                // contact does not stack copies. Passing false lets the new plague attach to the
-                // player at once.
-                if (enemyDama && !playerDama)
-                {
-                    // Enemy is diarrhea diabolica, player is not. Spawn diarrhea diabolica on player.
-                    SpawnPoopPlague(player.transform.position, false);
-                }
-                // Check if this enemy is a player & is loadstone rot 
-                List<CarPlague> plaguesCar = CarPlague.plagues;
-                enemyDama = plaguesCar.Any((p) => p.IsRiding(self));
-                playerDama = plaguesCar.Any((p) => p.IsRiding(player));
-                if (enemyDama && !playerDama)
-                {
-                    // Enemy is loadstone rot, player is not. Spawn loadstone rot on player.
-                    SpawnMagnetPlague(player.transform.position, false);
-                }
+                SpreadByContact(self);
             };
 
 
@@ -399,6 +354,59 @@ namespace PlaguesOfDoom {
             PlagueSpawnerConfig.Init(Config);
         }
         
+        /// <summary>
+        /// The host's part of a monster's contact: the nearest living player catches each plague the
+        /// monster carries and the player lacks. Called by the contact hook and by PlagueNetRelay.
+        /// </summary>
+        public static void SpreadByContact(EnemyAI self)
+        {
+            PlayerControllerB player = null;
+            float lastdist = float.MaxValue;
+
+            foreach (var obj in RoundManager.Instance.playersManager.allPlayerScripts)
+            {
+                // Dead and uncontrolled player slots are skipped. If none remain, player stays
+                // null and the hook stops below.
+                if (obj == null || !obj.isPlayerControlled || obj.isPlayerDead)
+                {
+                    continue;
+                }
+                float distance = Vector3.Distance(obj.transform.position, self.transform.position);
+                if (distance < lastdist)
+                {
+                    lastdist = distance;
+                    player = obj;
+                }
+            }
+
+            if (player == null)
+            {
+                return;
+            }
+
+            // Check if this enemy is a player & is diarrhea diabolica
+            List<PoopPlague> plaguesFart = PoopPlague.plagues;
+            bool enemyDama = plaguesFart.Any((p) => p.IsRiding(self));
+            bool playerDama = plaguesFart.Any((p) => p.IsRiding(player));
+            // Spreads only if the player does not already carry this plague, so repeated
+            // contact does not stack copies. Passing false lets the new plague attach to the
+            // player at once.
+            if (enemyDama && !playerDama)
+            {
+                // Enemy is diarrhea diabolica, player is not. Spawn diarrhea diabolica on player.
+                SpawnPoopPlague(player.transform.position, false);
+            }
+            // Check if this enemy is a player & is loadstone rot 
+            List<CarPlague> plaguesCar = CarPlague.plagues;
+            enemyDama = plaguesCar.Any((p) => p.IsRiding(self));
+            playerDama = plaguesCar.Any((p) => p.IsRiding(player));
+            if (enemyDama && !playerDama)
+            {
+                // Enemy is loadstone rot, player is not. Spawn loadstone rot on player.
+                SpawnMagnetPlague(player.transform.position, false);
+            }
+        }
+
         public static void SpawnPoopPlague(Vector3 pos, bool dontInfectPlayer)
         {
             GameObject gameObject = GameObject.Instantiate(PoopPlagueGO, pos, Quaternion.identity);

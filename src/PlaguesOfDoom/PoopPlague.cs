@@ -66,6 +66,11 @@ namespace PlaguesOfDoom {
         private bool chainActive = false;
 
         public float fartPlaceOffsetY = 0.1f;
+        /// <summary>
+        /// The burst's scale before any chain, captured in Start; each chain start scales this,
+        /// so repeated chains do not compound the size.
+        /// </summary>
+        private Vector3 burstBaseScale;
 
         public ParticleSystem plagueParticles;
         public GameObject poopBurstParticles;
@@ -162,6 +167,7 @@ namespace PlaguesOfDoom {
             }
 
             // The burst particle object stays hidden until StartFartChainClientRpc shows it.
+            burstBaseScale = poopBurstParticles.transform.localScale;
             poopBurstParticles.SetActive(false);
             plagues.Add(this);
         }
@@ -526,10 +532,10 @@ namespace PlaguesOfDoom {
                 __rpc_exec_stage = __RpcExecStage.None;
 
                 // On every client a chain start plays the launch sound, shows the burst particles
-                // and scales them by the monster's measured size.
+                // and sets them to their base size times the monster's measured size.
                 fartLaunchNoise.PlayOneShot(fartLaunchNoise.clip);
                 poopBurstParticles.SetActive(true);
-                poopBurstParticles.transform.localScale *= MeasureMonsterScale(enemyVictim);
+                poopBurstParticles.transform.localScale = burstBaseScale * MeasureMonsterScale(enemyVictim);
             }
         }
 
@@ -615,6 +621,113 @@ namespace PlaguesOfDoom {
                 }
                 fartnoises[soundIndex].PlayOneShot(fartnoises[soundIndex].clip);
             }
+        }
+
+        // -------------------------
+        // RPC RECEIVE HANDLERS
+        // -------------------------
+
+        /// <summary>
+        /// Puts a receive handler for each rpc hash into the network library's table; Plugin.Awake
+        /// runs it. Each handler reads the arguments in the order they were written, marks the
+        /// message as arrived and runs the rpc's body.
+        /// </summary>
+        [RuntimeInitializeOnLoadMethod]
+        internal static void InitializeRPCS_PoopPlague() {
+            NetworkManager.__rpc_func_table.Add(1962921830u, __rpc_handler_1962921830);
+            NetworkManager.__rpc_func_table.Add(2651633768u, __rpc_handler_2651633768);
+            NetworkManager.__rpc_func_table.Add(3451390639u, __rpc_handler_3451390639);
+            NetworkManager.__rpc_func_table.Add(3280028637u, __rpc_handler_3280028637);
+            NetworkManager.__rpc_func_table.Add(3614122076u, __rpc_handler_3614122076);
+            NetworkManager.__rpc_func_table.Add(976496214u, __rpc_handler_976496214);
+            NetworkManager.__rpc_func_table.Add(2807728605u, __rpc_handler_2807728605);
+            NetworkManager.__rpc_func_table.Add(361897538u, __rpc_handler_361897538);
+            NetworkManager.__rpc_func_table.Add(2110591788u, __rpc_handler_2110591788);
+        }
+
+        private static void __rpc_handler_1962921830(NetworkBehaviour target, FastBufferReader reader) {
+            NetworkManager nm = target.NetworkManager;
+            if (nm == null || !nm.IsListening) return;
+            target.__rpc_exec_stage = __RpcExecStage.Server;
+            ((PoopPlague)target).DestroySelfServerRpc();
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_2651633768(NetworkBehaviour target, FastBufferReader reader) {
+            NetworkManager nm = target.NetworkManager;
+            if (nm == null || !nm.IsListening) return;
+            ByteUnpacker.ReadValueBitPacked(reader, out ulong pid);
+            reader.ReadValueSafe(out float severity, default(FastBufferWriter.ForPrimitives));
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((PoopPlague)target).InfectionSyncClientRpc(pid, severity);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_3451390639(NetworkBehaviour target, FastBufferReader reader) {
+            NetworkManager nm = target.NetworkManager;
+            if (nm == null || !nm.IsListening) return;
+            ByteUnpacker.ReadValueBitPacked(reader, out ulong pid);
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((PoopPlague)target).InfectionClearedClientRpc(pid);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_3280028637(NetworkBehaviour target, FastBufferReader reader) {
+            NetworkManager nm = target.NetworkManager;
+            if (nm == null || !nm.IsListening) return;
+            ByteUnpacker.ReadValueBitPacked(reader, out ulong pid);
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((PoopPlague)target).PoopClientRpc(pid);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_3614122076(NetworkBehaviour target, FastBufferReader reader) {
+            NetworkManager nm = target.NetworkManager;
+            if (nm == null || !nm.IsListening) return;
+            reader.ReadValueSafe(out Vector3 position);
+            reader.ReadValueSafe(out Quaternion rotation);
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((PoopPlague)target).PoopMonsterClientRpc(position, rotation);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_976496214(NetworkBehaviour target, FastBufferReader reader) {
+            NetworkManager nm = target.NetworkManager;
+            if (nm == null || !nm.IsListening) return;
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((PoopPlague)target).StartFartChainClientRpc();
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_2807728605(NetworkBehaviour target, FastBufferReader reader) {
+            NetworkManager nm = target.NetworkManager;
+            if (nm == null || !nm.IsListening) return;
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((PoopPlague)target).StopFartChainClientRpc();
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_361897538(NetworkBehaviour target, FastBufferReader reader) {
+            NetworkManager nm = target.NetworkManager;
+            if (nm == null || !nm.IsListening) return;
+            ByteUnpacker.ReadValueBitPacked(reader, out ulong pid);
+            reader.ReadValueSafe(out Vector3 lateralForcePosition);
+            ByteUnpacker.ReadValueBitPacked(reader, out int soundIndex);
+            reader.ReadValueSafe(out bool pastlatent, default(FastBufferWriter.ForPrimitives));
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((PoopPlague)target).FartPlayerClientRpc(pid, lateralForcePosition, soundIndex, pastlatent);
+            target.__rpc_exec_stage = __RpcExecStage.None;
+        }
+
+        private static void __rpc_handler_2110591788(NetworkBehaviour target, FastBufferReader reader) {
+            NetworkManager nm = target.NetworkManager;
+            if (nm == null || !nm.IsListening) return;
+            reader.ReadValueSafe(out Vector3 lateralForcePosition);
+            reader.ReadValueSafe(out Vector3 upwardForcePosition);
+            ByteUnpacker.ReadValueBitPacked(reader, out int soundIndex);
+            target.__rpc_exec_stage = __RpcExecStage.Execute;
+            ((PoopPlague)target).FartMonsterClientRpc(lateralForcePosition, upwardForcePosition, soundIndex);
+            target.__rpc_exec_stage = __RpcExecStage.None;
         }
 
         /// <summary>
