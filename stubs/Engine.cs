@@ -23,7 +23,7 @@ namespace UnityEngine
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name;
 
-        public static GameObject Instantiate(GameObject original) => Scene.Copy(original, original.transform.localPosition, original.transform.rotation, null);
+        public static GameObject Instantiate(GameObject original) => Scene.Copy(original, null, null, null);
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => Scene.Copy(original, position, rotation, null);
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation, Transform parent) => Scene.Copy(original, position, rotation, parent);
 
@@ -291,14 +291,18 @@ namespace UnityEngine
         /// Copies an object with its children and components. Fields that point inside the original
         /// point at the copy's counterpart; other references stay.
         /// </summary>
-        internal static GameObject Copy(GameObject original, Vector3 position, Quaternion rotation, Transform parent)
+        internal static GameObject Copy(GameObject original, Vector3? position, Quaternion? rotation, Transform parent)
         {
+            if (original == null)
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
             var map = new Dictionary<Object, Object>();
             GameObject root = Clone(original, map);
             root.name = original.name + "(Clone)";
             root.transform.parent = parent;
-            root.transform.position = position;
-            root.transform.rotation = rotation;
+            root.transform.position = position ?? original.transform.position;
+            root.transform.rotation = rotation ?? original.transform.rotation;
             foreach (KeyValuePair<Object, Object> pair in map.Where(p => p.Key is Component && !(p.Key is Transform)))
             {
                 for (Type t = pair.Key.GetType(); t != typeof(Component) && t != typeof(MonoBehaviour); t = t.BaseType)
