@@ -58,7 +58,7 @@ namespace UnityEngine
         public void SetActive(bool value) => activeSelf = value;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Type type) => Attach((Component)Activator.CreateInstance(type), true);
+        internal Component AddComponent(Type type) => Attach((Component)Activator.CreateInstance(type), true);
 
         internal Component Attach(Component c, bool awake)
         {

@@ -366,7 +366,7 @@ namespace PlaguesOfDoom {
             foreach (var obj in RoundManager.Instance.playersManager.allPlayerScripts)
             {
                 // Dead and uncontrolled player slots are skipped. If none remain, player stays
-                // null and the hook stops below.
+                // null and nothing spreads.
                 if (obj == null || !obj.isPlayerControlled || obj.isPlayerDead)
                 {
                     continue;
