@@ -72,7 +72,7 @@ while (Object.FindObjectsOfType<VehicleController>().Length == carsBefore)
 {
     Game.Frame();
 }
-Show("the first car");
+Show("a car lands");
 VehicleController car = Object.FindObjectsOfType<VehicleController>().Last();
 float spawned = Time.time;
 float before = Vector3.Distance(car.transform.position, me.transform.position);
