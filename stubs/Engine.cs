@@ -73,8 +73,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>() =>
-            GetComponents<T>().Concat(transform.children.Where(t => t.gameObject.activeSelf).SelectMany(t => t.gameObject.GetComponentsInChildren<T>())).ToArray();
-        IEnumerable<T> GetComponents<T>() => components.OfType<T>();
+            components.OfType<T>().Concat(transform.children.Where(t => t.gameObject.activeSelf).SelectMany(t => t.gameObject.GetComponentsInChildren<T>())).ToArray();
 
         public static GameObject[] FindGameObjectsWithTag(string tag) => Scene.Live().Where(g => g.tag == tag).ToArray();
     }
@@ -166,7 +165,7 @@ namespace UnityEngine
         static readonly List<Routine> routines = new List<Routine>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
-        internal static IEnumerable<GameObject> Live() => objects.Where(g => !g.isAsset && g.activeInHierarchy).ToList();
+        internal static List<GameObject> Live() => objects.Where(g => !g.isAsset && g.activeInHierarchy).ToList();
 
         internal static Object[] Find(Type type, IEnumerable<GameObject> among) =>
             among.SelectMany(g => type == typeof(GameObject) ? new Object[] { g } : g.components.Where(type.IsInstanceOfType).ToArray()).ToArray();
@@ -217,7 +216,8 @@ namespace UnityEngine
         {
             Time.deltaTime = dt;
             Time.time += dt;
-            List<MonoBehaviour> live = Live().SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
+            List<GameObject> scene = Live();
+            List<MonoBehaviour> live = scene.SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
             foreach (MonoBehaviour b in live.Where(b => !b.started))
             {
                 if (b.isActiveAndEnabled && !b.destroyed)
@@ -233,7 +233,7 @@ namespace UnityEngine
                     Send(b, "Update");
                 }
             }
-            foreach (Rigidbody body in Find(typeof(Rigidbody), Live()).Cast<Rigidbody>())
+            foreach (Rigidbody body in Find(typeof(Rigidbody), scene).Cast<Rigidbody>())
             {
                 body.transform.position += body.velocity * dt;
             }

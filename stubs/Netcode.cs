@@ -113,7 +113,7 @@ namespace Unity.Netcode
 
     public struct FastBufferReader
     {
-        readonly BinaryReader reader;
+        internal readonly BinaryReader reader;
 
         internal FastBufferReader(byte[] bytes) { reader = new BinaryReader(new MemoryStream(bytes)); }
 
@@ -124,8 +124,6 @@ namespace Unity.Netcode
 
         public void ReadValueSafe<T>(out T value, FastBufferWriter.ForPrimitives unused = default) where T : unmanaged =>
             value = MemoryMarshal.Read<T>(reader.ReadBytes(Unsafe.SizeOf<T>()));
-
-        internal BinaryReader Reader => reader;
     }
 
     /// <summary>Variable-length (7 bits a byte) encoding; ints are zigzagged first.</summary>
@@ -137,11 +135,11 @@ namespace Unity.Netcode
 
     public static class ByteUnpacker
     {
-        public static void ReadValueBitPacked(FastBufferReader reader, out ulong value) => value = (ulong)reader.Reader.Read7BitEncodedInt64();
+        public static void ReadValueBitPacked(FastBufferReader reader, out ulong value) => value = (ulong)reader.reader.Read7BitEncodedInt64();
 
         public static void ReadValueBitPacked(FastBufferReader reader, out int value)
         {
-            int zigzag = reader.Reader.Read7BitEncodedInt();
+            int zigzag = reader.reader.Read7BitEncodedInt();
             value = (int)((uint)zigzag >> 1) ^ -(zigzag & 1);
         }
     }
