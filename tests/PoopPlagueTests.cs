@@ -105,10 +105,13 @@ namespace PlaguesOfDoom.Tests
             plague.FartPlayerClientRpc(me.NetworkObjectId, at, 2, true);
             plague.InfectionSyncClientRpc(me.NetworkObjectId, 123.5f);
             plague.PoopMonsterClientRpc(at, rotation);
+            // The host's knockback decision holds on a client, whose own severity stays 0.
+            plague.FartMonsterClientRpc(at, at, 1, true);
 
             Assert.Equal(0.14f, me.drunkness, 4);
             Assert.Equal(1, plague.fartnoises[2].played);
-            Assert.Equal(new[] { at, new Vector3(0f, -0.1f, 0f) }, Landmine.explosions.Select(e => e.position));
+            Assert.Equal(new[] { at, new Vector3(0f, -0.1f, 0f), at, at }, Landmine.explosions.Select(e => e.position));
+            Assert.Equal(1, plague.fartnoises[1].played);
             Assert.Equal(123.5f, PlagueStatus.Severity);
             Transform pile = Assert.Single(Piles()).transform;
             Assert.Equal(at, pile.position);

@@ -121,6 +121,17 @@ namespace PlaguesOfDoom.Tests
 
             Assert.Single(PoopPlague.plagues, p => p.IsRiding(friend));
             Assert.DoesNotContain(CarPlague.plagues, p => p.IsRiding(me));
+
+            // Two monsters carrying both plagues beside the hurt player give one copy of each.
+            Plugin.SpawnPoopPlague(small.transform.position, true);
+            Plugin.SpawnMagnetPlague(giant.transform.position, true);
+            Game.Frame();
+            small.transform.position = me.transform.position + new Vector3(0.3f, 0f, 0f);
+            giant.transform.position = me.transform.position + new Vector3(-1f, 0f, 0f);
+            me.DamagePlayerClientRpc(10, 90);
+            Game.Frame();
+            Assert.Single(PoopPlague.plagues, p => p.IsRiding(me));
+            Assert.Single(CarPlague.plagues, p => p.IsRiding(me));
         }
     }
 }

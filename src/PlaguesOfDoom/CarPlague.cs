@@ -271,10 +271,13 @@ namespace PlaguesOfDoom
                     carRigidBodies.Add(car.GetComponent<Rigidbody>());
 
                     SetSpawnedStatusClientRpc(car.GetComponent<NetworkObject>());
-                    // Only the host spawned the car, so only the host schedules its removal after
-                    // carLifetime seconds.
+                    // Only the host spawned the car, so only the host schedules its removal, and
+                    // that of the empty holder it was placed under, after carLifetime seconds.
                     if (RoundManager.Instance.IsHost)
+                    {
                         Destroy(car, carLifetime);
+                        Destroy(car.transform.parent.gameObject, carLifetime);
+                    }
                 }
             }
             catch (Exception ex)

@@ -195,11 +195,13 @@ namespace PlaguesOfDoom
                             NetRelay = UnityEngine.Object.FindObjectsOfType<PlagueNetRelay>()[0].gameObject;
                         }
                         NetRelay.GetComponent<PlagueNetRelay>().RelayCollisionServerRpc(self.NetworkObjectId);
+                        return;
                     }
                 }
                 catch (Exception e)
                 {
                     Debug.Log("LordeLia: Client Net Relay Error -> " + e.ToString());
+                    return;
                 }
                 Debug.Log("OnCollideWithPlayerHook");
                 // The victim is the nearest living, player-controlled player to the enemy, not the
@@ -291,7 +293,9 @@ namespace PlaguesOfDoom
 
                     if (enemyInfected && !playerInfected)
                     {
+                        // The new plague attaches only at its Start, so one spawn is enough.
                         SpawnPoopPlague(player.transform.position);
+                        break;
                     }
                 }
             };

@@ -211,6 +211,7 @@ namespace PlaguesOfDoom {
                 } catch (System.Exception err) 
                 {
                     Debug.Log("LordeLia: Client Net Relay Error -> " + err.ToString());
+                    return;
                 }
                 
                 // HOST LOGIC (And only host logic is run from here)
@@ -264,7 +265,8 @@ namespace PlaguesOfDoom {
                     }
                 }
 
-                // Check if any of these enemies are farting or magnets, and if so, spread it.
+                // Check if any of these enemies are farting or magnets, and if so, spread it. The
+                // new plague attaches only at its Start, so each loop stops after its first spawn.
                 // POOPY ENEMIES (DIARRHEA DIABOLICA) ======
                 PoopPlague[] plaguesFart = GameObject.FindObjectsOfType<PoopPlague>();
                 foreach (var monster in everything)
@@ -275,6 +277,7 @@ namespace PlaguesOfDoom {
                     {
                         // Enemy is diarrhea diabolica, player is not. Spawn diarrhea diabolica on player.
                         SpawnPoopPlague(player.transform.position, false);
+                        break;
                     }
                 }
 
@@ -288,6 +291,7 @@ namespace PlaguesOfDoom {
                     {
                         // Enemy is loadstone rot, player is not. Spawn loadstone rot on player.
                         SpawnMagnetPlague(player.transform.position, false);
+                        break;
                     }
                 }
             };

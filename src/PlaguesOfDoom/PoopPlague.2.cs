@@ -264,7 +264,8 @@ class PoopPlague : NetworkBehaviour {
         {
             Vector3 mobUpPos = enemyVictim.transform.position;
             mobUpPos.y -= fartPlaceOffsetY;
-            FartMonsterClientRpc(GetRandomLateralPosition(enemyVictim.transform), mobUpPos, srd);
+            // Only the server's severity grows, so it decides the knockback, as for players.
+            FartMonsterClientRpc(GetRandomLateralPosition(enemyVictim.transform), mobUpPos, srd, infectionSeverity > 56f);
         }
     }
     private void SendPoop()
@@ -457,9 +458,9 @@ class PoopPlague : NetworkBehaviour {
     }
 
     [ClientRpc]
-    public void FartMonsterClientRpc(Vector3 lateralForcePosition, Vector3 upwardForcePosition, int soundIndex) // Applies the fart effect on monster-victim
+    public void FartMonsterClientRpc(Vector3 lateralForcePosition, Vector3 upwardForcePosition, int soundIndex, bool pastlatent) // Applies the fart effect on monster-victim
     {
-        if (infectionSeverity > 56f)
+        if (pastlatent)
         {
             Landmine.SpawnExplosion(lateralForcePosition, false, 0f, 0f, 0, 17f * lateralForceMult);
             Landmine.SpawnExplosion(upwardForcePosition, false, 0f, 0f, 0, 15f * upwardForceMult);

@@ -274,10 +274,11 @@ namespace PlaguesOfDoom {
             }
             else if (enemyVictim != null) {
                 // The monster's ground point is computed on the host, unlike the player path,
-                // where each client reads the player's position.
+                // where each client reads the player's position. Knockback, past 56 seconds, is
+                // decided here too, since only the host's severity grows.
                 Vector3 groundPos = enemyVictim.transform.position;
                 groundPos.y -= fartPlaceOffsetY;
-                FartMonsterClientRpc(GetRandomLateralPosition(enemyVictim.transform), groundPos, fartsound);
+                FartMonsterClientRpc(GetRandomLateralPosition(enemyVictim.transform), groundPos, fartsound, infectionSeverity > 56f);
             }
         }
 
@@ -597,7 +598,7 @@ namespace PlaguesOfDoom {
         }
 
         [ClientRpc]
-        public void FartMonsterClientRpc(Vector3 lateralForcePosition, Vector3 upwardForcePosition, int soundIndex) {
+        public void FartMonsterClientRpc(Vector3 lateralForcePosition, Vector3 upwardForcePosition, int soundIndex, bool pastlatent) {
             NetworkManager nm = NetworkManager;
             if (nm == null || !nm.IsListening) return;
             ClientRpcParams clientRpcParams = default;
@@ -607,15 +608,15 @@ namespace PlaguesOfDoom {
                     bufferWriter.WriteValueSafe(lateralForcePosition);
                     bufferWriter.WriteValueSafe(upwardForcePosition);
                     BytePacker.WriteValueBitPacked(bufferWriter, soundIndex);
+                    bufferWriter.WriteValueSafe(in pastlatent, default(FastBufferWriter.ForPrimitives));
                     __endSendClientRpc(ref bufferWriter, 2110591788u, clientRpcParams, RpcDelivery.Reliable);
                 }
             }
             if (__rpc_exec_stage == __RpcExecStage.Execute && (nm.IsClient || nm.IsHost)) {
                 __rpc_exec_stage = __RpcExecStage.None;
 
-                // Here the 56-second threshold is checked against this client's own
-                // infectionSeverity rather than a value sent by the host.
-                if (infectionSeverity > 56f) {
+                // The host sets pastlatent past 56 s of infection.
+                if (pastlatent) {
                     Landmine.SpawnExplosion(lateralForcePosition, false, 0f, 0f, 0, 17f * lateralForceMult, null, false);
                     Landmine.SpawnExplosion(upwardForcePosition, false, 0f, 0f, 0, 15f * upwardForceMult, null, false);
                 }
@@ -725,8 +726,9 @@ namespace PlaguesOfDoom {
             reader.ReadValueSafe(out Vector3 lateralForcePosition);
             reader.ReadValueSafe(out Vector3 upwardForcePosition);
             ByteUnpacker.ReadValueBitPacked(reader, out int soundIndex);
+            reader.ReadValueSafe(out bool pastlatent, default(FastBufferWriter.ForPrimitives));
             target.__rpc_exec_stage = __RpcExecStage.Execute;
-            ((PoopPlague)target).FartMonsterClientRpc(lateralForcePosition, upwardForcePosition, soundIndex);
+            ((PoopPlague)target).FartMonsterClientRpc(lateralForcePosition, upwardForcePosition, soundIndex, pastlatent);
             target.__rpc_exec_stage = __RpcExecStage.None;
         }
 
