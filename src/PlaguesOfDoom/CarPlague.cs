@@ -247,7 +247,7 @@ namespace PlaguesOfDoom
 
             try
             {
-                Debug.Log($"LordeLia: Spawning Magnetized Car (Lodestone Rot)");
+                Debug.Log("LordeLia: Spawning Magnetized Car (Lodestone Rot)");
 
                 Vector3 target = playerVictim.transform.position;
                 // Each axis is offset by 5 to 30 units with a random sign, since the integer
@@ -258,8 +258,7 @@ namespace PlaguesOfDoom
                 target.z += UnityEngine.Random.Range(spawnCarMinRadius, spawnCarMaxRadius) * (UnityEngine.Random.Range(0, 2) == 0 ? -1 : 1);
                 // The search radius of 60 covers the largest offset, so a nearby navmesh point can
                 // still be found when the sample point lies in a wall or in the air.
-                bool foundPosition = NavMesh.SamplePosition(target, out NavMeshHit hit, spawnCarMaxRadius * 2, NavMesh.AllAreas);
-                if (foundPosition)
+                if (NavMesh.SamplePosition(target, out NavMeshHit hit, spawnCarMaxRadius * 2, NavMesh.AllAreas))
                 {
                     // FindObjectsOfTypeAll also returns inactive and asset objects. If no vehicle
                     // exists, indexing throws, and the catch below absorbs that.

@@ -505,11 +505,11 @@ namespace PlaguesOfDoom {
             magnetInfectionChance = Config.Bind("Loadstone Rot", "Enemy Infection Chance", 5f,
             "% Chance for an enemy to be randomly infected every lethal company hour. The illness can spread to players if the enemy contacts you OR when you take dmg while they are very close.");
 
-            magnetCarMinSpawnDelay = Config.Bind("Loadstone Rot", "Minimum Base Car Spawn Delay", (float)34,
+            magnetCarMinSpawnDelay = Config.Bind("Loadstone Rot", "Minimum Base Car Spawn Delay", 34f,
             "Minimum time in seconds before a murderous car spawns while affected with the disease. Reduced as disease progresses (cars despawn in 100 seconds).");
-            magnetCarMaxSpawnDelay = Config.Bind("Loadstone Rot", "Maximum Base Car Spawn Delay", (float)60,
+            magnetCarMaxSpawnDelay = Config.Bind("Loadstone Rot", "Maximum Base Car Spawn Delay", 60f,
             "Maximum time in seconds before a murderous car spawns while affected with the disease. Reduced as disease progresses (cars despawn in 100 seconds).");
-            magnetCarBaseForce = Config.Bind("Loadstone Rot", "Car Attraction Base Force", (float)6,
+            magnetCarBaseForce = Config.Bind("Loadstone Rot", "Car Attraction Base Force", 6f,
             "The higher this number, the stronger the attraction cars have to you (i.e more murderous)");
 
             // Hooks read .Value at the moment they run, so menu edits take effect without a

@@ -45,7 +45,7 @@ class PoopPlague : NetworkBehaviour {
     /// symptom gap halves. It reaches the 4x cap when severity times 0.004 equals 3, which is at
     /// 750 seconds.
     /// </summary>
-    public float getSeverityDivisor() { return Math.Min(1f + (float)(infectionSeverity * progressionSpeed), 4f); } // Caps at 4x, but only after ~750 seconds, most real-world games end before that. infinite cap is potentially dangerous.
+    public float getSeverityDivisor() { return Math.Min(1f + infectionSeverity * progressionSpeed, 4f); } // Caps at 4x, but only after ~750 seconds, most real-world games end before that. infinite cap is potentially dangerous.
     private float progressionSpeed = 0.004f;
 
     private bool chainActive = false;
