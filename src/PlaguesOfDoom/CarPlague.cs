@@ -45,7 +45,7 @@ namespace PlaguesOfDoom
         public static float playerReferenceHeight = 2f; // empiric medium estimation for players
         public static float lateralForceMult = 0.15f; // sideways pull
         public static float upwardForceMult = 0.015f; // vertical lift
-        private float pSyncTimer = 0f; // client side timer to reset particle rate even if no sync occurs
+        private float particleSyncTimer = 0f; // client side timer to reset particle rate even if no sync occurs
         private float progressionSpeed = 0.004f;
 
         [Header("AI Debug")]
@@ -175,9 +175,9 @@ namespace PlaguesOfDoom
                     InfectionSyncClientRpc(playerVictim.NetworkObjectId, infectionSeverity);
                 }
 
-                // The RPC also runs on the host and resets pSyncTimer to 0.5, so particles resync
-                // about every half second rather than every frame.
-                if (pSyncTimer < 0f)
+                // The RPC also runs on the host and resets particleSyncTimer to 0.5, so particles
+                // resync about every half second rather than every frame.
+                if (particleSyncTimer < 0f)
                     ParticleSyncClientRpc(infectionSeverity, enemyScaleEst);
 
                 RunSymptoms();
@@ -190,7 +190,7 @@ namespace PlaguesOfDoom
                     return;
                 }
 
-                if (pSyncTimer < 0f)
+                if (particleSyncTimer < 0f)
                     ParticleSyncClientRpc(infectionSeverity, enemyScaleEst);
 
                 RunSymptoms();
@@ -199,7 +199,7 @@ namespace PlaguesOfDoom
             // delay set in Start.
             secondsToSpawnCar -= Time.deltaTime;
             secondsToGravitate -= Time.deltaTime;
-            pSyncTimer -= Time.deltaTime;
+            particleSyncTimer -= Time.deltaTime;
         }
 
         private void RunSymptoms()
@@ -328,7 +328,7 @@ namespace PlaguesOfDoom
             // At a severity of 50 the rate is 10. The cap of 100 is reached at a severity of 500.
             sparkParticleStream.emissionRate = Math.Min(severity / 5, 100);
             sparkParticleStream.gameObject.transform.localScale = new Vector3(scale, scale, scale);
-            pSyncTimer = 0.5f;
+            particleSyncTimer = 0.5f;
         }
 
         // Client side

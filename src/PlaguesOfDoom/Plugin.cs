@@ -253,7 +253,7 @@ namespace PlaguesOfDoom {
 
                 
                 // Get all enemies nearby & therefore killing player
-                List<EnemyAI> everything = new List<EnemyAI>();
+                List<EnemyAI> nearbyEnemies = new List<EnemyAI>();
                 EnemyAI[] enemies = GameObject.FindObjectsOfType<EnemyAI>();
                 for (int i = 0; i < enemies.Length; i++)
                 {
@@ -261,7 +261,7 @@ namespace PlaguesOfDoom {
                     // gives 0.5 to 6 units, measured between transform positions.
                     if (Vector3.Distance(enemies[i].transform.position, player.transform.position) < infectionDistanceThreshold * MeasureMonsterScale(enemies[i]))
                     {
-                        everything.Add(enemies[i]);
+                        nearbyEnemies.Add(enemies[i]);
                     }
                 }
 
@@ -269,11 +269,11 @@ namespace PlaguesOfDoom {
                 // new plague attaches only at its Start, so each loop stops after its first spawn.
                 // POOPY ENEMIES (DIARRHEA DIABOLICA) ======
                 PoopPlague[] plaguesFart = GameObject.FindObjectsOfType<PoopPlague>();
-                foreach (var monster in everything)
+                foreach (var monster in nearbyEnemies)
                 {
-                    bool enemyDama = plaguesFart.Any((p) => p.IsRiding(monster));
-                    bool playerDama = plaguesFart.Any((p) => p.IsRiding(player));
-                    if (enemyDama && !playerDama)
+                    bool enemyInfected = plaguesFart.Any((p) => p.IsRiding(monster));
+                    bool playerInfected = plaguesFart.Any((p) => p.IsRiding(player));
+                    if (enemyInfected && !playerInfected)
                     {
                         // Enemy is diarrhea diabolica, player is not. Spawn diarrhea diabolica on player.
                         SpawnPoopPlague(player.transform.position, false);
@@ -283,11 +283,11 @@ namespace PlaguesOfDoom {
 
                 // LODESTONE ENEMIES (LOADSTONE ROT)
                 CarPlague[] plaguesCar = GameObject.FindObjectsOfType<CarPlague>();
-                foreach (var monster in everything)
+                foreach (var monster in nearbyEnemies)
                 {
-                    bool enemyDama = plaguesCar.Any((p) => p.IsRiding(monster));
-                    bool playerDama = plaguesCar.Any((p) => p.IsRiding(player));
-                    if (enemyDama && !playerDama)
+                    bool enemyInfected = plaguesCar.Any((p) => p.IsRiding(monster));
+                    bool playerInfected = plaguesCar.Any((p) => p.IsRiding(player));
+                    if (enemyInfected && !playerInfected)
                     {
                         // Enemy is loadstone rot, player is not. Spawn loadstone rot on player.
                         SpawnMagnetPlague(player.transform.position, false);
@@ -390,21 +390,21 @@ namespace PlaguesOfDoom {
 
             // Check if this enemy is a player & is diarrhea diabolica
             List<PoopPlague> plaguesFart = PoopPlague.plagues;
-            bool enemyDama = plaguesFart.Any((p) => p.IsRiding(self));
-            bool playerDama = plaguesFart.Any((p) => p.IsRiding(player));
+            bool enemyInfected = plaguesFart.Any((p) => p.IsRiding(self));
+            bool playerInfected = plaguesFart.Any((p) => p.IsRiding(player));
             // Spreads only if the player does not already carry this plague, so repeated
             // contact does not stack copies. Passing false lets the new plague attach to the
             // player at once.
-            if (enemyDama && !playerDama)
+            if (enemyInfected && !playerInfected)
             {
                 // Enemy is diarrhea diabolica, player is not. Spawn diarrhea diabolica on player.
                 SpawnPoopPlague(player.transform.position, false);
             }
             // Check if this enemy is a player & is loadstone rot 
             List<CarPlague> plaguesCar = CarPlague.plagues;
-            enemyDama = plaguesCar.Any((p) => p.IsRiding(self));
-            playerDama = plaguesCar.Any((p) => p.IsRiding(player));
-            if (enemyDama && !playerDama)
+            enemyInfected = plaguesCar.Any((p) => p.IsRiding(self));
+            playerInfected = plaguesCar.Any((p) => p.IsRiding(player));
+            if (enemyInfected && !playerInfected)
             {
                 // Enemy is loadstone rot, player is not. Spawn loadstone rot on player.
                 SpawnMagnetPlague(player.transform.position, false);
@@ -445,8 +445,8 @@ namespace PlaguesOfDoom {
                 return 1f;
             }
 
-            float largestSpecifierHeight = 0f;
-            float largestSpecifierWidth = 0f;
+            float largestSolidHeight = 0f;
+            float largestSolidWidth = 0f;
 
             float largestFallbackHeight = 0f;
             float largestFallbackWidth = 0f;
@@ -473,25 +473,25 @@ namespace PlaguesOfDoom {
                     continue;
                 }
 
-                largestSpecifierHeight = Mathf.Max(largestSpecifierHeight, colliderSize.y);
-                largestSpecifierWidth = Mathf.Max(largestSpecifierWidth, Mathf.Max(colliderSize.x, colliderSize.z));
+                largestSolidHeight = Mathf.Max(largestSolidHeight, colliderSize.y);
+                largestSolidWidth = Mathf.Max(largestSolidWidth, Mathf.Max(colliderSize.x, colliderSize.z));
             }
 
             // Trigger volumes are used only when no solid collider has height. In that case the
             // solid width is replaced as well.
-            if (largestSpecifierHeight <= 0.01f)
+            if (largestSolidHeight <= 0.01f)
             {
-                largestSpecifierHeight = largestFallbackHeight;
-                largestSpecifierWidth = largestFallbackWidth;
+                largestSolidHeight = largestFallbackHeight;
+                largestSolidWidth = largestFallbackWidth;
             }
 
-            if (largestSpecifierHeight <= 0.01f)
+            if (largestSolidHeight <= 0.01f)
             {
                 return 1f;
             }
 
-            float heightRatio = largestSpecifierHeight / playerReferenceHeight;
-            float widthRatio = largestSpecifierWidth / playerReferenceHeight;
+            float heightRatio = largestSolidHeight / playerReferenceHeight;
+            float widthRatio = largestSolidWidth / playerReferenceHeight;
             float combinedRatio = Mathf.Sqrt(heightRatio * widthRatio);
 
             return Mathf.Clamp(combinedRatio, 0.5f, 6f);

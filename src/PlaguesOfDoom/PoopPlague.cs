@@ -233,11 +233,11 @@ namespace PlaguesOfDoom {
         private void RunSymptoms() {
             // Divisor from getSeverityDivisor; at 500 seconds it is 1 + 500 × 0.004 = 3, so a fart
             // interval rolled from 0 to 14 s becomes 0 to about 4.7 s.
-            float severity = getSeverityDivisor();
+            float divisor = getSeverityDivisor();
 
             if (secondsToFart <= 0f) {
                 SendFart();
-                secondsToFart = Random.Range(fartMinTime, fartMaxTime) / severity;
+                secondsToFart = Random.Range(fartMinTime, fartMaxTime) / divisor;
             }
             if (secondsToFartChain <= 0f) {
                 // While a chain is running, the chain timer is not re-rolled and keeps going
@@ -246,8 +246,8 @@ namespace PlaguesOfDoom {
                     StartFartChainClientRpc();
                     // The gap between bursts in the chain shrinks with severity, and the count
                     // comes from RandomRangeInt(3, 18).
-                    StartCoroutine(FartChainCoroutine(Random.Range(0.1f, 2.2f) / severity, Random.RandomRangeInt(3, 18)));
-                    secondsToFartChain = Random.Range(fartChainMinTime, fartChainMaxTime) / severity;
+                    StartCoroutine(FartChainCoroutine(Random.Range(0.1f, 2.2f) / divisor, Random.RandomRangeInt(3, 18)));
+                    secondsToFartChain = Random.Range(fartChainMinTime, fartChainMaxTime) / divisor;
                 }
             }
             if (secondsToPoop <= 0f) {
@@ -260,7 +260,7 @@ namespace PlaguesOfDoom {
                 }
                 // The divisor also adds infectionSeverity / 60. At 150 s: divisor 1.6 + 2.5 = 4.1
                 // and the range 4 to 160 becomes about 1 to 39 seconds.
-                secondsToPoop = Random.Range(poopMinTime, poopMaxTime / mult) / (severity + (infectionSeverity / 60f));
+                secondsToPoop = Random.Range(poopMinTime, poopMaxTime / mult) / (divisor + (infectionSeverity / 60f));
             }
         }
 
